@@ -7,6 +7,8 @@ namespace TimeSheetFiler
     /// </summary>
     public class TimeSheet
     {
+        private static readonly string[] ColumnNames = { "A", "B", "C", "D", "E", "BG", "Frame" };
+
         public string A { get; set; }
         public string B { get; set; }
         public string C { get; set; }
@@ -35,8 +37,7 @@ namespace TimeSheetFiler
 
         public static string GetColumnName(int columnIndex)
         {
-            string[] columnNames = { "A", "B", "C", "D", "E", "BG", "Frame" };
-            return columnNames[columnIndex];
+            return ColumnNames[columnIndex];
         }
     }
 }
