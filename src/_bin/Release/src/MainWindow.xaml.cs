@@ -242,7 +242,7 @@ namespace TimeSheetFiler
 
                         if (fileName != this.currentCellFileName)
                         {
-                            SendMessage(hWnd, WM_COMMAND, new IntPtr(IDM_FILE_SAVE), new IntPtr(0));
+                            SendMessage(hWnd, WM_COMMAND, new IntPtr(IDM_FILE_SAVE), IntPtr.Zero);
 
                             string filePath = folderPath + @"\" + this.currentCellFileName;
                             AddFile(filePath);
@@ -253,7 +253,7 @@ namespace TimeSheetFiler
                         string clipboardFile = folderPath + @"\" + fileName;
                         stringCollection.Add(clipboardFile);
                         Clipboard.SetFileDropList(stringCollection);
-                        PostMessage(hWnd, WM_COMMAND, new IntPtr(IDM_NEW_FROM_CLIPBOARD), new IntPtr(0));
+                        PostMessage(hWnd, WM_COMMAND, new IntPtr(IDM_NEW_FROM_CLIPBOARD), IntPtr.Zero);
 
                         BlendReferenceImage(rowIndex, columnIndex);
 
