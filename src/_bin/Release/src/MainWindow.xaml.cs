@@ -195,7 +195,7 @@ namespace TimeSheetFiler
 
         private void TimeSheet_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
-            string text = (e.EditingElement as System.Windows.Controls.TextBox).Text;
+            string text = (e.EditingElement as TextBox).Text;
             int frame = 0;
             int.TryParse(text, out frame);
             if (0 < frame)
@@ -217,7 +217,7 @@ namespace TimeSheetFiler
                     text = "";
                 }
             }
-            (e.EditingElement as System.Windows.Controls.TextBox).Text = text;
+            (e.EditingElement as TextBox).Text = text;
 
             OpenCurrentCellFile();
         }
